@@ -1,5 +1,4 @@
-// Stand-in for the bow plug-in that this one patches: its driver builds the arrow nocked on a drawn bow.
-// The plug-in finds this class by name only, so nothing references it at build time.
+// Stand-in for the bow plug-in that this one patches, found by name only: its driver builds the nocked arrow.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -9,7 +8,7 @@ public class BowDrawDriver : MonoBehaviour
 {
     public static readonly List<BowDrawDriver> ActiveDrivers = new();
 
-    // Where the nock sits behind a model at its authored size.
+    // Behind a model at its authored size.
     private static readonly Vector3 NockOffset = new(0f, 0f, -0.5f);
 
     public GameObject arrow;

@@ -1,5 +1,4 @@
-// Stand-in for the BepInEx plug-in framework: the plug-in attributes, BaseUnityPlugin, a console log and
-// settings kept in memory. Several namespaces share this file, so they are block-scoped.
+// Stand-in for the BepInEx plug-in framework, its settings kept in memory. Its namespaces share this file.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -34,13 +33,9 @@ namespace BepInEx
 
 namespace BepInEx.Logging
 {
-    public sealed class ManualLogSource
+    public sealed class ManualLogSource(string sourceName)
     {
-        private readonly string source;
-
-        public ManualLogSource(string sourceName) => source = sourceName;
-
-        public void LogError(object data) => Console.WriteLine($"[Error  :{source}] {data}");
+        public void LogError(object data) => Console.WriteLine($"[Error  :{sourceName}] {data}");
     }
 }
 
@@ -52,36 +47,27 @@ namespace BepInEx.Configuration
 
         public event EventHandler SettingChanged;
 
-        // A second Bind of the same section and key returns the first entry, default and all.
+        // A later Bind of the same key returns the first entry, default and all.
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
         {
             if (!entries.TryGetValue((section, key), out var entry))
-                entries[(section, key)] = entry = new ConfigEntry<T>(this, defaultValue, configDescription);
+                entries[(section, key)] = entry = new ConfigEntry<T>(this, defaultValue, configDescription?.AcceptableValues as AcceptableValueRange<T>);
             return (ConfigEntry<T>)entry;
         }
 
         internal void OnSettingChanged(object entry) => SettingChanged?.Invoke(entry, EventArgs.Empty);
     }
 
-    public sealed class ConfigEntry<T>
+    public sealed class ConfigEntry<T>(ConfigFile file, T defaultValue, AcceptableValueRange<T> range)
     {
-        private readonly ConfigFile file;
-        private readonly ConfigDescription description;
-        private T value;
-
-        internal ConfigEntry(ConfigFile file, T defaultValue, ConfigDescription description)
-        {
-            this.file = file;
-            this.description = description;
-            value = defaultValue;
-        }
+        private T value = defaultValue;
 
         public T Value
         {
             get => value;
             set
             {
-                if (description?.AcceptableValues is AcceptableValueRange<T> range) value = range.Clamp(value);
+                if (range != null) value = range.Clamp(value);
                 if (Equals(this.value, value)) return;
                 this.value = value;
                 file.OnSettingChanged(this);
@@ -96,20 +82,12 @@ namespace BepInEx.Configuration
         internal object AcceptableValues { get; }
     }
 
-    public sealed class AcceptableValueRange<T>
+    public sealed class AcceptableValueRange<T>(T minValue, T maxValue)
     {
-        private readonly T min, max;
-
-        public AcceptableValueRange(T minValue, T maxValue)
-        {
-            min = minValue;
-            max = maxValue;
-        }
-
         internal T Clamp(T value)
         {
             var order = Comparer<T>.Default;
-            return order.Compare(value, min) < 0 ? min : order.Compare(value, max) > 0 ? max : value;
+            return order.Compare(value, minValue) < 0 ? minValue : order.Compare(value, maxValue) > 0 ? maxValue : value;
         }
     }
 }

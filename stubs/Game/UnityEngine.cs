@@ -1,5 +1,4 @@
-// Stand-in for the Unity engine: only the members that the plug-in and the other stand-ins call. Objects,
-// components and the transform tree are plain C# objects; nothing is rendered.
+// Stand-in for the Unity engine: the members that are called, as plain C# objects; nothing is rendered.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -29,7 +28,7 @@ public class Object
         var copy = new GameObject(original.name + "(Clone)");
         copy.transform.localScale = original.transform.localScale;
         copy.transform.SetParent(parent);
-        foreach (var component in original.components.Where(c => c is not Transform))
+        foreach (var component in original.components)
             copy.Attach((Component)component.MemberwiseClone());
         foreach (var child in original.transform.children)
             Instantiate(child.gameObject, copy.transform);
@@ -38,17 +37,18 @@ public class Object
 
     // Unity calls its messages (Awake, OnDestroy) whatever their access.
     internal static void Send(object target, string message) => target.GetType()
-        .GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(target, null);
+        .GetMethod(message, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)?.Invoke(target, null);
 }
 
 public sealed class GameObject : Object
 {
+    // Every component but the transform.
     internal readonly List<Component> components = new();
 
     public GameObject(string name)
     {
         this.name = name;
-        transform = Attach(new Transform());
+        transform = new Transform { gameObject = this };
     }
 
     public Transform transform { get; }
@@ -77,7 +77,7 @@ public class Component : Object
 
     public T GetComponent<T>() => gameObject.GetComponent<T>();
 
-    // The stand-in has no inactive objects, so every descendant is included.
+    // Nothing is inactive here, so every descendant counts.
     public T[] GetComponentsInChildren<T>(bool includeInactive) => InTree<T>(transform).ToArray();
 
     private static IEnumerable<T> InTree<T>(Transform root) =>
@@ -93,7 +93,7 @@ public sealed class Transform : Component
 
     public Transform GetChild(int index) => children[index];
 
-    // Callers parent only new objects, so there is no old parent to leave.
+    // Only new objects are parented, so there is no old parent to leave.
     public void SetParent(Transform parent) => parent.children.Add(this);
 }
 
@@ -109,14 +109,9 @@ public sealed class Light : Behaviour
     public float intensity { get; set; } = 1f;
 }
 
-public class Renderer : Component
-{
-    public bool enabled { get; set; } = true;
-}
+public sealed class ParticleSystemRenderer : Behaviour { }
 
-public sealed class ParticleSystemRenderer : Renderer { }
-
-public enum ParticleSystemScalingMode { Hierarchy, Local, Shape }
+public enum ParticleSystemScalingMode { Hierarchy, Local }
 
 public sealed class ParticleSystem : Component
 {
@@ -125,7 +120,7 @@ public sealed class ParticleSystem : Component
     private bool size3D, emitting = true;
     private float size = 1f, sizeX = 1f, sizeY = 1f, sizeZ = 1f, rateTime = 10f, rateDistance;
 
-    // The modules are views: a copy of one still reads and writes its system, as in Unity.
+    // Views, as in Unity: a copy of one still reads and writes its system.
     public MainModule main => new(this);
     public EmissionModule emission => new(this);
 
@@ -158,24 +153,18 @@ public struct Vector3
 {
     public float x, y, z;
 
-    public Vector3(float x, float y, float z)
-    {
-        this.x = x;
-        this.y = y;
-        this.z = z;
-    }
+    public Vector3(float x, float y, float z) => (this.x, this.y, this.z) = (x, y, z);
 
     public static Vector3 one => new(1f, 1f, 1f);
 
     public static Vector3 operator *(Vector3 v, float f) => new(v.x * f, v.y * f, v.z * f);
 
-    public override string ToString() => $"({x:0.##}, {y:0.##}, {z:0.##})";
+    public override string ToString() => $"({x}, {y}, {z})";
 }
 
 public static class Mathf
 {
-    public static bool Approximately(float a, float b) =>
-        Math.Abs(a - b) <= 1e-6f * Math.Max(1f, Math.Max(Math.Abs(a), Math.Abs(b)));
+    public static bool Approximately(float a, float b) => Math.Abs(a - b) < 1e-6f;
 
     public static int Max(int a, int b) => Math.Max(a, b);
 
